@@ -1,19 +1,16 @@
 #pragma warning disable 1591
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCoreGeneratedDocument.Pages_Shared__CheckoutHeader), @"mvc.1.0.view", @"/Pages/Shared/_CheckoutHeader.cshtml")]
 
 namespace AspNetCoreGeneratedDocument
 {
     using System.Threading.Tasks;
-    using GatewayCheckout.Api.Resources;
     using GatewayCheckout.Api.Pages;
-    using GatewayCheckout.Api.Pages.Shared;
     using Microsoft.AspNetCore.Mvc;
     using Microsoft.AspNetCore.Mvc.Localization;
     using Microsoft.AspNetCore.Mvc.Rendering;
     using Microsoft.AspNetCore.Razor.TagHelpers;
     using Microsoft.Extensions.Localization;
     using GatewayCheckout.Api;
-    using GatewayCheckout.Application;
-    using GatewayCheckout.Anti.Fraude.Application.Interfaces.AntFraude;
     using Microsoft.Extensions.Options;
 
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadataAttribute("Identifier", "/Pages/Shared/_CheckoutHeader.cshtml")]
