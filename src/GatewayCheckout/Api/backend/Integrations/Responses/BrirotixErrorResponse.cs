@@ -1,0 +1,7 @@
+namespace GatewayCheckout.Api.backend.Integrations.Responses;
+
+public class BrirotixErrorResponse
+{
+    public string? Tag { get; set; }
+    public string Description { get; set; } = string.Empty;
+}
