@@ -79,8 +79,8 @@ v1.MapPost("payments/3ds/validate-v2", (ValidateRequest request) =>
     return Results.Ok(new
     {
         paymentAuthorization = released
-            ? new { returnCode = "0", paymentId = (string?)NewPaymentId(), description = "Pagamento autorizado." }
-            : new { returnCode = "14", paymentId = (string?)null, description = "Autenticação 3DS não encontrada." }
+            ? Approved()
+            : new { returnCode = "14", description = "Autenticação 3DS não encontrada." }
     });
 });
 
@@ -88,7 +88,9 @@ app.Run();
 
 object Authorize(decimal amount) => amount > settings.GetValue<decimal>("DeclineAbove")
     ? new { returnCode = "51", paymentId = NewPaymentId(), description = "Pagamento recusado: limite insuficiente." }
-    : new { returnCode = "0", paymentId = NewPaymentId(), description = "Pagamento autorizado." };
+    : Approved();
+
+object Approved() => new { returnCode = "0", paymentId = NewPaymentId(), description = "Pagamento autorizado." };
 
 string NewPaymentId() => Guid.NewGuid().ToString();
 
