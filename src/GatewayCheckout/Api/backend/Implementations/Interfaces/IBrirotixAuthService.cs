@@ -8,5 +8,5 @@ public interface IBrirotixAuthService
     /// <summary>
     /// Returns the token without any "Bearer " prefix, or the login failure.
     /// </summary>
-    Task<OneOf<string, ServiceError>> GetBarrerTokenAsync();
+    Task<OneOf<string, ServiceError>> GetBearerTokenAsync();
 }

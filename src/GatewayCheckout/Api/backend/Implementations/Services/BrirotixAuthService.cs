@@ -32,7 +32,7 @@ public class BrirotixAuthService : IBrirotixAuthService
         _cache = cache;
     }
 
-    public async Task<OneOf<string, ServiceError>> GetBarrerTokenAsync()
+    public async Task<OneOf<string, ServiceError>> GetBearerTokenAsync()
     {
         // A cached blank value counts as a miss and triggers a new login.
         if (_cache.TryGetValue(AccessTokenCacheKey, out string? cachedToken) &&

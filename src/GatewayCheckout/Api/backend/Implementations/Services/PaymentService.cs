@@ -70,7 +70,7 @@ public class PaymentService : IPaymentService
         // Credit requests are built before the token is fetched; this mapping has no error result.
         var request = PaymentMapper.Mapp(checkout);
 
-        var token = await _authService.GetBarrerTokenAsync();
+        var token = await _authService.GetBearerTokenAsync();
         if (token.TryPickT1(out ServiceError authError, out string accessToken))
         {
             return authError;
@@ -147,7 +147,7 @@ public class PaymentService : IPaymentService
         if (mapped.TryPickT1(out var mappingError, out var debitRequest))
             return mappingError;
 
-        var token = await _authService.GetBarrerTokenAsync();
+        var token = await _authService.GetBearerTokenAsync();
         if (token.TryPickT1(out ServiceError authError, out string accessToken))
             return authError;
 
@@ -288,7 +288,7 @@ public class PaymentService : IPaymentService
             };
         }
 
-        var token = await _authService.GetBarrerTokenAsync();
+        var token = await _authService.GetBearerTokenAsync();
         if (token.TryPickT1(out ServiceError authError, out string accessToken))
         {
             return authError;
@@ -377,7 +377,7 @@ public class PaymentService : IPaymentService
     {
         using var request = new HttpRequestMessage(HttpMethod.Get, "v1/cards/public-key");
 
-        var token = await _authService.GetBarrerTokenAsync();
+        var token = await _authService.GetBearerTokenAsync();
         if (token.TryPickT1(out ServiceError authError, out string accessToken))
         {
             return authError;
