@@ -68,7 +68,7 @@ public class PaymentService : IPaymentService
     private async Task<OneOf<PaymentResponse, ServiceError>> ProcessCreditAsync(Models.Requests.CheckoutViewModel checkout)
     {
         // Credit requests are built before the token is fetched; this mapping has no error result.
-        var request = PaymentMapper.Mapp(checkout);
+        var request = PaymentMapper.MapCredit(checkout);
 
         var token = await _authService.GetBearerTokenAsync();
         if (token.TryPickT1(out ServiceError authError, out string accessToken))

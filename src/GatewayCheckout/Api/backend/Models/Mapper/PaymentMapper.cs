@@ -11,7 +11,7 @@ namespace GatewayCheckout.Api.backend.Models.Mapper;
 /// </summary>
 public static class PaymentMapper
 {
-    public static BrirotixPaymentRequest Mapp(CheckoutViewModel checkout)
+    public static BrirotixPaymentRequest MapCredit(CheckoutViewModel checkout)
     {
         return Fill(new BrirotixPaymentRequest(), checkout);
     }
