@@ -10,6 +10,7 @@ using GatewayCheckout.Api.backend.Models.Configurations;
 using GatewayCheckout.Api.backend.Models.Constants;
 using GatewayCheckout.Api.backend.Models.Errors;
 using GatewayCheckout.Api.backend.Models.Mapper;
+using GatewayCheckout.Api.backend.Models.Requests;
 using GatewayCheckout.Api.backend.Models.Responses;
 using Microsoft.Extensions.Options;
 using OneOf;
@@ -25,13 +26,13 @@ public class PaymentService : IPaymentService
 {
     private readonly HttpClient _httpClient;
     private readonly IBrirotixAuthService _authService;
-    private readonly IValidator<Models.Requests.CheckoutViewModel> _validator;
+    private readonly IValidator<CheckoutViewModel> _validator;
     private readonly ThreeDsOptions _threeDsOptions;
 
     public PaymentService(
         HttpClient httpClient,
         IBrirotixAuthService authService,
-        IValidator<Models.Requests.CheckoutViewModel> validator,
+        IValidator<CheckoutViewModel> validator,
         IOptions<ThreeDsOptions> threeDsOptions)
     {
         _httpClient = httpClient;
@@ -42,7 +43,7 @@ public class PaymentService : IPaymentService
     }
 
     // Método principal público
-    public async Task<OneOf<PaymentResponse, ServiceError>> ProcessPaymentAsync(Models.Requests.CheckoutViewModel checkout)
+    public async Task<OneOf<PaymentResponse, ServiceError>> ProcessPaymentAsync(CheckoutViewModel checkout)
     {
         // Validation runs before anything else, so invalid input never triggers a token request.
         var validation = await _validator.ValidateAsync(checkout);
@@ -65,7 +66,7 @@ public class PaymentService : IPaymentService
         return await ProcessCreditAsync(checkout);
     }
 
-    private async Task<OneOf<PaymentResponse, ServiceError>> ProcessCreditAsync(Models.Requests.CheckoutViewModel checkout)
+    private async Task<OneOf<PaymentResponse, ServiceError>> ProcessCreditAsync(CheckoutViewModel checkout)
     {
         // Credit requests are built before the token is fetched; this mapping has no error result.
         var request = PaymentMapper.MapCredit(checkout);
@@ -136,7 +137,7 @@ public class PaymentService : IPaymentService
         };
     }
 
-    private async Task<OneOf<PaymentResponse, ServiceError>> ProcessDebitAsync(Models.Requests.CheckoutViewModel checkout)
+    private async Task<OneOf<PaymentResponse, ServiceError>> ProcessDebitAsync(CheckoutViewModel checkout)
     {
         var mapped = PaymentMapper.MapDebit(
             checkout,
