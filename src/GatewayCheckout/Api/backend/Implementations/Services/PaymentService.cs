@@ -157,7 +157,6 @@ public class PaymentService : IPaymentService
 
         using var response = await _httpClient.PostAsJsonAsync("v1/payments/3ds", debitRequest);
 
-        BrirotixThreeDsPaymentResponse? debitResult = null;
         if (!response.IsSuccessStatusCode)
         {
             var errors = await response.Content.ReadFromJsonAsync<List<BrirotixErrorResponse>>();
@@ -174,7 +173,7 @@ public class PaymentService : IPaymentService
             };
         }
 
-        debitResult = await response.Content.ReadFromJsonAsync<BrirotixThreeDsPaymentResponse>();
+        var debitResult = await response.Content.ReadFromJsonAsync<BrirotixThreeDsPaymentResponse>();
         var result = debitResult?.PaymentAuthorization;
         var threeDs = debitResult?.ThreeDs;
         if (threeDs == null)
