@@ -42,7 +42,6 @@ public class PaymentService : IPaymentService
         _threeDsOptions = threeDsOptions.Value;
     }
 
-    // Método principal público
     public async Task<OneOf<PaymentResponse, ServiceError>> ProcessPaymentAsync(CheckoutViewModel checkout)
     {
         // Validation runs before anything else, so invalid input never triggers a token request.
